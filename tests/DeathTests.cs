@@ -118,7 +118,9 @@ public class DeathTests
     [Fact]
     public void KeepEatenFoodKeepsTheFoods()
     {
-        Assert.Contains("foods: Raspberry", Die("set Death:Keep Eaten Food=true"));
+        var output = Play.Run(Gear.Prepend("set Death:Keep Eaten Food=true").Concat(new[] { "die", "inv", "spawn", "inv" }).ToArray()).Replace("\r", "");
+
+        Assert.Equal(2, output.Split("foods: Raspberry\n").Length - 1);
     }
 
     [Fact]

@@ -88,6 +88,8 @@ public class PlayerProfile
     public bool m_firstSpawn = true;
     public List<ItemDrop.ItemData> m_inventory = new();
     public List<Player.Food> m_foods = new();
+    public HashSet<string> m_knownBiome = new();
+    public HashSet<string> m_knownStations = new();
     public Dictionary<Skills.SkillType, Skills.Skill> m_skills = new();
     public float m_timeSinceDeath = 999999f;
 
@@ -96,6 +98,8 @@ public class PlayerProfile
         m_firstSpawn = false;
         m_inventory = player.GetInventory().m_inventory.ToList();
         m_foods = player.m_foods.ToList();
+        m_knownBiome = new HashSet<string>(player.m_knownBiome);
+        m_knownStations = new HashSet<string>(player.m_knownStations);
         m_skills = player.GetSkills().Save();
         m_timeSinceDeath = player.m_timeSinceDeath;
     }
@@ -104,6 +108,8 @@ public class PlayerProfile
     {
         player.GetInventory().m_inventory.AddRange(m_inventory);
         player.m_foods.AddRange(m_foods);
+        player.m_knownBiome.UnionWith(m_knownBiome);
+        player.m_knownStations.UnionWith(m_knownStations);
         player.m_timeSinceDeath = m_timeSinceDeath;
         player.GetSkills().Load(m_skills);
     }

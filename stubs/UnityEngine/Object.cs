@@ -70,7 +70,10 @@ public class Object
             {
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.GetValue(c) is Object o && map.TryGetValue(o, out var counterpart)) f.SetValue(c, counterpart);
+                    var value = f.GetValue(c);
+                    if (value is Object o && map.TryGetValue(o, out var counterpart)) f.SetValue(c, counterpart);
+                    // Each copy gets lists and sets of its own, holding what the original's held.
+                    else if (value is IEnumerable && value.GetType().IsGenericType) f.SetValue(c, Activator.CreateInstance(value.GetType(), value));
                 }
             }
         }
