@@ -140,9 +140,9 @@ internal static class SkillRules
             // so a locked skill reads its locked value.
             var skillsDialog = player.GetSkills();
             
-            // Remove everything if the level is 0 and the estimated exp is also 0 so that low skills that got bumped will no longer show up in the menu
+            // Remove everything if the shown level, the stored level and the exp are all 0 so that low skills that got bumped will no longer show up in the menu
             foreach (var skillDef in skillsDialog.m_skills)
-                if (skillsDialog.GetSkillLevel(skillDef.m_skill) == 0 && skillsDialog.GetSkill(skillDef.m_skill).m_accumulator == 0) 
+                if (skillsDialog.GetSkillLevel(skillDef.m_skill) == 0 && skillsDialog.GetSkill(skillDef.m_skill) is { m_level: 0, m_accumulator: 0 }) 
                     player.m_skills.m_skillData.Remove(skillDef.m_skill);
         }
         

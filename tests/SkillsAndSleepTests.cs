@@ -25,6 +25,9 @@ public class SkillsTests
 
         Assert.Contains("Swords = 100", output);
         Assert.Contains("Bows 1\nSwords 100 progress 0\n", output);
+
+        var fraction = Play.Run("spawn", "skill Swords 0.5", "buff Weak Swords -0.5", "skills", "die", "spawn", "skills");
+        Assert.Contains("Swords 0.5 progress 0", fraction.Substring(fraction.IndexOf("Player died")));
     }
 
     [Fact]
