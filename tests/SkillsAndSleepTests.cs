@@ -26,8 +26,8 @@ public class SkillsTests
         Assert.Contains("Swords = 100", output);
         Assert.Contains("Bows 1\nSwords 100 progress 0\n", output);
 
-        var fraction = Play.Run("spawn", "skill Swords 0.5", "buff Weak Swords -0.5", "skills", "die", "spawn", "skills");
-        Assert.Contains("Swords 0.5 progress 0", fraction.Substring(fraction.IndexOf("Player died")));
+        var fraction = Play.Run("spawn", "set Death:Skill Reduction Rate=1", "skill Swords 0.5", "buff Weak Swords -0.5", "skills", "die", "spawn", "skills");
+        Assert.Contains("Swords 0.48 progress 0", fraction.Substring(fraction.IndexOf("Player died")));
     }
 
     [Fact]
