@@ -20,7 +20,7 @@ internal partial class DeathRules
 
         if (!tombStone)
         {
-            Log.Error($"No tombstone prefab found, setup for tombstone aborted.");
+            Log.Error("No tombstone prefab found, setup for tombstone aborted.");
             return;
         }
 
@@ -73,13 +73,13 @@ internal partial class DeathRules
         /// </summary>
         static Configs()
         {
-            TrackCauseOfDeath = Config.Define(true, "Death", "Track Cause of Death", true, $"The cause of death will be added to the tombstone and the map pin. (Vanilla: false)\r\nNOTE: Enabling this will replace the day number with cause of death on the pin marker.");
+            TrackCauseOfDeath = Config.Define(true, "Death", "Track Cause of Death", true, "The cause of death will be added to the tombstone and the map pin. (Vanilla: false)\r\nNOTE: Enabling this will replace the day number with cause of death on the pin marker.");
 
             TrackTombstoneWithWishboneRange = Config.Define(true, "Death", "Track Tombstone With Wishbone Range", 100, Config.AcceptRange(0, 200),
-                $"The Wishbone can be used to locate Tombstones.\r\nThe Wishbone locks onto the closest thing. If an ore is closer then it will lock onto that instead.\r\nThis will track any player's Tombstone, not just yours.\r\n[You may want to add the Wishbone to the list of items that never drop on death]\r\n[Set to 0 to disable this feature]\r\n[logout required for changes to take effect]");
+                "The Wishbone can be used to locate Tombstones.\r\nThe Wishbone locks onto the closest thing. If an ore is closer then it will lock onto that instead.\r\nThis will track any player's Tombstone, not just yours.\r\n[You may want to add the Wishbone to the list of items that never drop on death]\r\n[Set to 0 to disable this feature]\r\n[logout required for changes to take effect]");
 
             KeepEquipMin = Config.Define(true, "Death", "Keep Equipment Min", 1, Config.AcceptRange(0, 10),
-                $"This many equipped items will be selected at random and kept on death. (Vanilla: 0)\r\nAmmo is never protected, it will always be something more useful that you had equipped.\r\nThis is a kindness from the Gods.");
+                "This many equipped items will be selected at random and kept on death. (Vanilla: 0)\r\nAmmo is never protected, it will always be something more useful that you had equipped.\r\nThis is a kindness from the Gods.");
 
             DropOnDeath = Config.Define(true, "Death", "Drop On Death", DeathDropMode.All,
                 $"What items are dropped when you die? (Vanilla: All)\r\nHowever, also keep the number of equipped items defined in {KeepEquipMin.Definition.Key}\r\nAll - Drop everything, vanilla behavior.\r\nNoTeleport - Drop no-teleport items, keep the rest.\r\nNone - Drop nothing, your character will keep all items in their inventory.\r\nNOTE: The Always/Never lists take precedence over this setting.");
@@ -90,19 +90,19 @@ internal partial class DeathRules
             DropOnDeathNever = Config.Define(true, "Death", "Drop On Death - Never", new StringList { "Wishbone" },
                 $"Comma separated list of item prefab names that will never drop on death.\r\nWishbone is included by default because {TrackTombstoneWithWishboneRange.Definition.Key} is enabled by default.\r\nNOTE: This takes precedence over \"{DropOnDeathAlways.Definition.Key}\"");
 
-            KeepEatenFood = Config.Define(true, "Death", "Keep Eaten Food", false, $"Keep all the food in your belly when you die. (Vanilla: false)");
+            KeepEatenFood = Config.Define(true, "Death", "Keep Eaten Food", false, "Keep all the food in your belly when you die. (Vanilla: false)");
 
             SkillReductionRate = Config.Define(true, "Death", "Skill Reduction Rate", 0f, Config.AcceptRange(0f, 20f),
-                $"Vanilla has a DeathFactor of 0.05.  \r\nThis option calculates the skill loss as: Skill Reduction Rate x DeathFactor\r\nSet to 1: 1 x DeathFactor = 5% skill loss (Vanilla default)\r\nSet to 0.5: 0.5 x DeathFactor = 2.5% skill loss. (Half Vanilla default)\r\nSet to 0: 0 x DeathFctor = 0% skill loss (No skill loss)\r\nSet to 2: 2 x DeathFactor = 10% skill loss. (Double vanilla default)\r\nSet to 10: 10 x DeathFactor = 50% skill loss. (Half your current skills)\r\nSet to 20: 20 x DeathFactor = 100% skill loss. (All your current skills)\r\nNOTE: This is the same as the vanilla global key: skillreductionrate X\r\nIf the global key is set, this config option will be ignored.");
+                "Vanilla has a DeathFactor of 0.05.  \r\nThis option calculates the skill loss as: Skill Reduction Rate x DeathFactor\r\nSet to 1: 1 x DeathFactor = 5% skill loss (Vanilla default)\r\nSet to 0.5: 0.5 x DeathFactor = 2.5% skill loss. (Half Vanilla default)\r\nSet to 0: 0 x DeathFctor = 0% skill loss (No skill loss)\r\nSet to 2: 2 x DeathFactor = 10% skill loss. (Double vanilla default)\r\nSet to 10: 10 x DeathFactor = 50% skill loss. (Half your current skills)\r\nSet to 20: 20 x DeathFactor = 100% skill loss. (All your current skills)\r\nNOTE: This is the same as the vanilla global key: skillreductionrate X\r\nIf the global key is set, this config option will be ignored.");
 
             SkillReduction0KeepProgress = Config.Define(true, "Death", "Skill Reduction - Keep Progress", false,
                 $"Keep all progress towards the next level when you die. Only applies if {SkillReductionRate.Definition.Key} is 0.\r\nNormally the progress towards the next level will be wiped out when you die even if you have the skill reduction rate set to 0.\r\nNOTE: By default this mod has been configured for you to keep all your skills but lose your progress towards the next level.\r\nThis seems fair to me, but you can change it if you want.");
 
-            BuffNoSkillLoss = Config.Define(true, "Death", $"Enable Buff - No Skill Loss", false,
-                $"Enable the No Skill Loss buff. No reason to show the buff if you don't lose skills. (Vanilla: true)");
+            BuffNoSkillLoss = Config.Define(true, "Death", "Enable Buff - No Skill Loss", false,
+                "Enable the No Skill Loss buff. No reason to show the buff if you don't lose skills. (Vanilla: true)");
 
             BuffCorpseRun = Config.Define(true, "Death", "Enable Buff - Corpse Run", false,
-                $"Enable the Corpse Run buff. No need for this buff if you don't lose skills. (Vanilla: true)");
+                "Enable the Corpse Run buff. No need for this buff if you don't lose skills. (Vanilla: true)");
 
             TombstoneDisplayName = Config.Define(true, "Death", "Tombstone - Display Name", false,
                 "Display the player's name in bright letters over the Tombstone (vanilla: true)\r\n[restart required for changes to take effect]");

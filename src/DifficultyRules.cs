@@ -24,10 +24,10 @@ internal static class DifficultyRules
                 "Each player can optionally configure their own difficulty curve to be harder:\r\nDamage players receive from monsters can be increased from their config options.\r\nDamage players inflict can be reduced per their config options.");
 
             PlayerDamageMultiplier = Config.Define(false, "Difficulty", "Your Attack Damage Multiplier", 1f, Config.AcceptRange(0.1f, 1f),
-                $"Make your game harder if desired.\r\nAdjust damage inflicted by your attacks on monsters.\r\nThis is stacked with the GlobalKey: playerdamage");
+                "Make your game harder if desired.\r\nAdjust damage inflicted by your attacks on monsters.\r\nThis is stacked with the GlobalKey: playerdamage");
 
             MonsterDamageMultiplier = Config.Define(false, "Difficulty", "Monster Attack Damage Multiplier", 1f, Config.AcceptRange(1f, 5f),
-                $"Make your game harder if desired.\r\nAdjust damage inflicted by monster attacks on you.\r\nThis is stacked with the GlobalKey: monsterdamage");
+                "Make your game harder if desired.\r\nAdjust damage inflicted by monster attacks on you.\r\nThis is stacked with the GlobalKey: monsterdamage");
         }
     }
 
