@@ -136,13 +136,12 @@ internal static class SkillRules
         [HarmonyPrefix, HarmonyPatch(typeof(SkillsDialog), nameof(SkillsDialog.Setup))]
         private static void SkillsDialog_Setup(SkillsDialog __instance, Player player)
         {
-            // Despite its name this is the player's Skills. GetSkillLevel here is the patched one,
-            // so a locked skill reads its locked value.
-            var skillsDialog = player.GetSkills();
+            // GetSkillLevel here is the patched one, so a locked skill reads its locked value.
+            var skills = player.GetSkills();
             
             // Remove everything if the shown level, the stored level and the exp are all 0 so that low skills that got bumped will no longer show up in the menu
-            foreach (var skillDef in skillsDialog.m_skills)
-                if (skillsDialog.GetSkillLevel(skillDef.m_skill) == 0 && skillsDialog.GetSkill(skillDef.m_skill) is { m_level: 0, m_accumulator: 0 }) 
+            foreach (var skillDef in skills.m_skills)
+                if (skills.GetSkillLevel(skillDef.m_skill) == 0 && skills.GetSkill(skillDef.m_skill) is { m_level: 0, m_accumulator: 0 }) 
                     player.m_skills.m_skillData.Remove(skillDef.m_skill);
         }
         
@@ -307,7 +306,7 @@ internal static class SkillRules
 
     // Hide vanilla notifications
     [HarmonyPrefix, HarmonyPatch(typeof(Player), nameof(Player.Message))]
-    private static void MessageHud_ShowMessage(ref bool __runOriginal, string msg)
+    private static void Player_Message(ref bool __runOriginal, string msg)
     {
         // Only messages starting with the skill-up key are blocked; all other player messages pass
         // through.
