@@ -88,11 +88,10 @@ internal static class SkillRulesFarming
         {
             var zdo = __instance.m_nview.GetZDO();
 
-            float t;
             // Skill factor ranges from 0 to 1; it is stored as is and scaled by 100 when read.
-            t = Player.m_localPlayer.GetSkillFactor(Skills.SkillType.Farming);
-            Zen.Logging<Plugin>.Info($"Saving farming skill level {t * 100} to ZDO for {__instance.m_name}");
-            zdo.Set(ZDOVar.FarmingSkillLevel, t);
+            var skillFactor = Player.m_localPlayer.GetSkillFactor(Skills.SkillType.Farming);
+            Zen.Logging<Plugin>.Info($"Saving farming skill level {skillFactor * 100} to ZDO for {__instance.m_name}");
+            zdo.Set(ZDOVar.FarmingSkillLevel, skillFactor);
         }
         
         // -1 keeps the prefab's vanilla biome rules.
@@ -100,10 +99,10 @@ internal static class SkillRulesFarming
 
         // Example: a stored factor of 0.42 reads as 42; a setting of 40 lifts the biome limit,
         // while 50 keeps it.
-        var farmingSkillP = __instance.m_nview.GetZDO().GetFloat(ZDOVar.FarmingSkillLevel) * 100;
-        if (farmingSkillP < Configs.IgnoreBiomeLevel.Value) return;
+        var farmingSkillLevel = __instance.m_nview.GetZDO().GetFloat(ZDOVar.FarmingSkillLevel) * 100;
+        if (farmingSkillLevel < Configs.IgnoreBiomeLevel.Value) return;
         
-        Zen.Logging<Plugin>.Info($"Disabling biome restrictions for {__instance.m_name} because farming skill is {farmingSkillP}");
+        Zen.Logging<Plugin>.Info($"Disabling biome restrictions for {__instance.m_name} because farming skill is {farmingSkillLevel}");
         // Only this instance's biome mask changes; the prefab stays as it was.
         __instance.m_biome = AllBiomes;
     }
