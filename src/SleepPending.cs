@@ -36,7 +36,7 @@ internal static class SleepPending
         // Debug logging in single player mode always enables visibility (for testing)
         bool debugMode = Zen.Logging<Plugin>.IsEnabled && ZNet.IsSinglePlayer;
         
-        var visible = canSleep ? debugMode || _sleepState is { InBedCount: > 0, NumPlayers: > 1 } : false;
+        var visible = canSleep && (debugMode || _sleepState is { InBedCount: > 0, NumPlayers: > 1 });
         var panel = (RectTransform)SleepUI.transform.parent;
         panel.gameObject.SetActive(visible);
         panel.anchoredPosition = new Vector2(50f, 150f) + (InventoryGui.instance.IsContainerOpen()
@@ -109,10 +109,10 @@ internal static class SleepPending
         
         var zdo = __instance.m_nview.GetZDO();
 
-        var isGod = zdo.GetBool(ZDOVar_SleepExclude);
+        var isExcluded = zdo.GetBool(ZDOVar_SleepExclude);
         var inGod = __instance.InGodMode();
 
-        if (inGod != isGod) zdo.Set(ZDOVar_SleepExclude, inGod);
+        if (inGod != isExcluded) zdo.Set(ZDOVar_SleepExclude, inGod);
     }
 
     // Adjusts Game.EverybodyIsTryingToSleep() so that players in god mode are excluded
@@ -160,7 +160,7 @@ internal static class SleepPending
             newState.NumPlayers++;
         }
 
-        // Do nothing if no user-visible changes occured
+        // Do nothing if no user-visible changes occurred
         if (newState == _sleepState)
         {
             Zen.Logging<Plugin>.Debug("Sleep state unchanged");
