@@ -57,7 +57,7 @@ namespace ZenPlayer.Sections
 		private static IEnumerable<CodeInstruction> Player_UpdateBiome(IEnumerable<CodeInstruction> codes) =>
 			new CodeMatcher(codes)
 
-				// if (this.m_currentBiomeData.Biome != biomeSector.Biome)
+				// if (this.m_currentBiomeData != biomeSector)
 				.MatchEndForward(
 					new CodeMatch(OpCodes.Ldarg_0),
 					new CodeMatch(OpCodes.Ldfld, AccessTools.DeclaredField(typeof(Player), nameof(Player.m_currentBiomeData))),

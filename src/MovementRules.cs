@@ -27,10 +27,10 @@ namespace ZenPlayer.Sections
 				.Advance(1)
 				.Insert( 
 					new CodeInstruction(OpCodes.Ldarg_0),
-					CodeInstruction.CallClosure(new System.Func<bool, Character, bool>((isEncumbered, x) =>
+					CodeInstruction.CallClosure(new System.Func<bool, Character, bool>((isEncumbered, character) =>
 					{
 						if (!isEncumbered) return false;
-						if (!Player.m_localPlayer.Is(x)) return true;
+						if (!Player.m_localPlayer.Is(character)) return true;
 
 						var buffList = Configs.EncumberedJumpBuffs.Value;
 						if (buffList.Count == 0) return true;
@@ -39,7 +39,7 @@ namespace ZenPlayer.Sections
 						// treated as effect names.
 						if (buffList[0].ToUpperInvariant() == CanAlwaysJump) return false;
 
-						var seMan = x.GetSEMan();
+						var seMan = character.GetSEMan();
 						if (seMan is null) return true;
 
 						// Stays encumbered only if none of the listed effects is active.
